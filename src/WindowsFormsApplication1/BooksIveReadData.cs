@@ -37,14 +37,14 @@ namespace BooksIveRead
             else
                 File.SetAttributes(MainDirectory, FileAttributes.Normal);
             
-            ImageDirectory = MainDirectory + "\\Images";
+            ImageDirectory = Path.Combine(MainDirectory, "Images");
             if (!Directory.Exists(ImageDirectory))
             {
                 Directory.CreateDirectory(ImageDirectory);
                 File.SetAttributes(ImageDirectory, FileAttributes.Normal);
             }
 
-            BookDataFileName = MainDirectory + "\\books.xml";
+            BookDataFileName = Path.Combine(MainDirectory, "books.xml");
             if (!File.Exists(BookDataFileName))
             {
                 Save(BookDataFileName);
@@ -68,7 +68,7 @@ namespace BooksIveRead
 
         public string GetFullImageFileName(string imagefilename)
         {
-            string retVal = ImageDirectory + "\\" + imagefilename;
+            string retVal = Path.Combine(ImageDirectory, imagefilename);
             return retVal;
         }
 
