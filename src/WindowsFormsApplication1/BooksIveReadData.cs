@@ -61,7 +61,7 @@ namespace BooksIveRead
             }
             catch (System.Exception)
             {
-                Save(BookDataFileName);
+                throw;
             }
 
         }
@@ -116,8 +116,8 @@ namespace BooksIveRead
             XmlSerializer serializer = new XmlSerializer(typeof(BookCollection));
             StreamReader istream = new StreamReader(filename);
             StringReader r = new StringReader(istream.ReadToEnd());
-            Data = (BookCollection)serializer.Deserialize(CreateSafeReader(r));
             istream.Close();
+            Data = (BookCollection)serializer.Deserialize(CreateSafeReader(r));
             r.Close();
         }
 

@@ -114,19 +114,21 @@ namespace BooksIveRead.Tests
         }
 
         [Fact]
-        public void OpenDirectoryOnForeignBooksFileLeavesEmptyCollectionAndRewritesIt()
+        public void OpenDirectoryOnUnreadableBooksFileThrowsAndKeepsFileClosedAndUnchanged()
         {
-            Directory.CreateDirectory(dir);
-            string fileName = Path.Combine(dir, "books.xml");
-            File.WriteAllText(fileName, "<Movies><Movie /></Movies>");
-
             BookMaster master = new BookMaster();
-            master.OpenDirectory(dir);
+            master.Data.UpdateBook(MakeBook("Dune"));
+            master.SaveToDirectory(dir);
+            string fileName = Path.Combine(dir, "books.xml");
+            string saved = File.ReadAllText(fileName);
+            File.WriteAllText(fileName, saved.Replace("</BookCollection>", "</BookCollectio"));
 
-            Assert.Empty(master.Data.Books);
-            BookMaster reopened = new BookMaster();
-            reopened.Open(fileName);
-            Assert.Empty(reopened.Data.Books);
+            Assert.Throws<InvalidOperationException>(() => new BookMaster().OpenDirectory(dir));
+
+            using (FileStream only = new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+            Assert.Equal(saved.Replace("</BookCollection>", "</BookCollectio"), File.ReadAllText(fileName));
         }
 
         [Fact]
