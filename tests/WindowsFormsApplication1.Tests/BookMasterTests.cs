@@ -120,15 +120,15 @@ namespace BooksIveRead.Tests
             master.Data.UpdateBook(MakeBook("Dune"));
             master.SaveToDirectory(dir);
             string fileName = Path.Combine(dir, "books.xml");
-            string saved = File.ReadAllText(fileName);
-            File.WriteAllText(fileName, saved.Replace("</BookCollection>", "</BookCollectio"));
+            string damaged = File.ReadAllText(fileName).Replace("</BookCollection>", "</BookCollectio");
+            File.WriteAllText(fileName, damaged);
 
             Assert.Throws<InvalidOperationException>(() => new BookMaster().OpenDirectory(dir));
 
             using (FileStream only = new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
             {
             }
-            Assert.Equal(saved.Replace("</BookCollection>", "</BookCollectio"), File.ReadAllText(fileName));
+            Assert.Equal(damaged, File.ReadAllText(fileName));
         }
 
         [Fact]
