@@ -141,20 +141,20 @@ namespace BooksIveRead
             Books = new List<Book>();
         }
 
-        public void UpdateBook(Book m_book)
+        public void UpdateBook(Book book)
         {
             bool foundIt = false;
             for (int i = 0; i < Books.Count; i++)
             {
-                if (Books[i].id == m_book.id)
+                if (Books[i].id == book.id)
                 {
                     foundIt = true;
-                    Books[i] = m_book.Clone();
+                    Books[i] = book.Clone();
                     i = Books.Count;
                 }
             }
             if (!foundIt)
-                Books.Add(m_book);
+                Books.Add(book);
         }
     }
 
