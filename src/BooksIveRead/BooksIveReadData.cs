@@ -55,15 +55,7 @@ namespace BooksIveRead
         public void OpenDirectory(string dir)
         {
             SetNamesFromDirectoryAndMakeSurePathsExist(dir);
-            try
-            {
-                Open(BookDataFileName);
-            }
-            catch (System.Exception)
-            {
-                throw;
-            }
-
+            Open(BookDataFileName);
         }
 
         public string GetFullImageFileName(string imagefilename)
